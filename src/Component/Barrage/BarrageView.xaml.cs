@@ -353,6 +353,7 @@ namespace Melvorio.WPF.UIControls.Component.Barrage
         /// <param name="pipeline"></param>
         public void PausePipeline(BarragePipeline pipeline)
         {
+            pipeline.Story.Pause(this);
         }
 
         /// <summary>
@@ -361,7 +362,7 @@ namespace Melvorio.WPF.UIControls.Component.Barrage
         /// <param name="pipeline"></param>
         public void ResumePipeline(BarragePipeline pipeline)
         {
-
+            pipeline.Story.Resume(this);
         }
 
 
