@@ -92,7 +92,7 @@ namespace Melvorio.WPF.UIControls.Component.Barrage
         public void CreatePipeline()
         {
             // Rebuilds every lane from scratch, dropping any comments shown so far; the lane list,
-            // dictionary and counters are reset with it.
+            // dictionary and counters are reset with it, and the old lanes' storyboards are removed.
             pipelineContainer.Children.Clear();
 
             containerHeight = this.Height;
@@ -112,6 +112,11 @@ namespace Melvorio.WPF.UIControls.Component.Barrage
             double top = 0;
 
             double left = 0;
+
+            foreach (var pipeline in listBarragePipeline)
+            {
+                pipeline.Story.Remove(this);
+            }
 
             listBarragePipeline.Clear();
 
@@ -183,6 +188,11 @@ namespace Melvorio.WPF.UIControls.Component.Barrage
         private void Animo_CurrentTimeInvalidated(object sender, EventArgs e)
         {
             var clock = (sender as AnimationClock);
+            // A stopped or removed clock reports with no progress, and its lane may be gone.
+            if (!clock.CurrentProgress.HasValue)
+            {
+                return;
+            }
             var playLine = dictPipeline[clock.Timeline.Name];
             // Stored as a positive distance: a 1600-px lane at progress 0.25 gives 400. It drops
             // back to 0 when the animation repeats.
@@ -192,10 +202,16 @@ namespace Melvorio.WPF.UIControls.Component.Barrage
 
         private void UserControl_Loaded(object sender, System.Windows.RoutedEventArgs e)
         {
+            pipeManageTime?.Stop();
             pipeManageTime = new DispatcherTimer();
             pipeManageTime.Tick += PipeManageTime_Tick;
             pipeManageTime.Interval = TimeSpan.FromSeconds(1);
             pipeManageTime.Start();
+        }
+
+        private void UserControl_Unloaded(object sender, System.Windows.RoutedEventArgs e)
+        {
+            pipeManageTime?.Stop();
         }
 
 
@@ -251,6 +267,12 @@ namespace Melvorio.WPF.UIControls.Component.Barrage
 
             if (searchPipelien.Count == 0)
             {
+                // On the UI thread the lanes cannot move while it sleeps, and with no lanes none
+                // can free up, so it returns null instead of waiting.
+                if (listBarragePipeline.Count == 0 || CheckAccess())
+                {
+                    return null;
+                }
                 // Blocks the calling thread one second per attempt and recurses until some lane
                 // qualifies.
                 System.Threading.Thread.Sleep(1000);
