@@ -240,9 +240,9 @@ namespace Melvorio.WPF.UIControls.Component.Barrage
             foreach (var item in listBarragePipeline)
             {
                 //剩余宽度
-                double reaiger = containerWidth + item.TranslateX ;
+                double remainingWidth = containerWidth + item.TranslateX ;
                 //初始宽度小于200不显示
-                if (reaiger > item.TotalLenght- 200)
+                if (remainingWidth > item.TotalLenght- 200)
                 {
                     continue;
                 }
@@ -253,7 +253,7 @@ namespace Melvorio.WPF.UIControls.Component.Barrage
                 {
                     searchPipelien.Add(item);                    
                 }
-               else if (reaiger > item.LastBarrageX + item.LastBarrageWidth)
+               else if (remainingWidth > item.LastBarrageX + item.LastBarrageWidth)
                 {
                     searchPipelien.Add(item);
                     continue;
