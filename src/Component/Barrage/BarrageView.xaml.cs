@@ -103,11 +103,9 @@ namespace Melvorio.WPF.UIControls.Component.Barrage
                 containerHeight = this.ActualHeight;
             }
 
-            double countDouble = containerHeight / PipelineHeight;
-
             // Truncates, so leftover space stays empty: a height of 100 with 30-px lanes gives 3
             // lanes.
-            int itemCount = (int)countDouble;
+            int itemCount = (int)(containerHeight / PipelineHeight);
 
             double top = 0;
 

@@ -17,7 +17,7 @@ namespace Melvorio.WPF.UIControls.Component.Barrage.Entity
         /// <summary>
         /// 管道布局
         /// </summary>
-        public System.Windows.Controls.Canvas PipelineView { get; set; }
+        public Canvas PipelineView { get; set; }
 
         /// <summary>
         /// 当前弹幕个数
